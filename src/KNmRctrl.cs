@@ -342,6 +342,7 @@ namespace KNmRctrlBD
 
             var channelFactory = new ServiceWrapper<IKNmRctrlWCF>(valueA, valueB);
             com = channelFactory.Channel;
+            ((ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, System.EventArgs e)
