@@ -8,23 +8,23 @@ namespace Client
     {
         static void Main(string[] args)
         {
-            var cliente = new KNmRctrl();
-            cliente.Set_Appserver(args[0], "KNmRctrlWCF");
-            object datos;
-            string error;
-            if (cliente.ProgramLogin(new object[] { args[1], args[2] }, out datos, out error) != 0)
+            using (var cliente = new KNmRctrl())
             {
-                Console.WriteLine(error);
-                cliente.Dispose();
-                return;
+                cliente.Set_Appserver(args[0], "KNmRctrlWCF");
+                object datos;
+                string error;
+                if (cliente.ProgramLogin(new object[] { args[1], args[2] }, out datos, out error) != 0)
+                {
+                    Console.WriteLine(error);
+                    return;
+                }
+                Console.WriteLine(cliente.BuscarFechaServidor());
+                if (cliente.EjecutarSQL(new object[] { args[3] }, out datos, out error) != 0)
+                    Console.WriteLine(error);
+                else
+                    foreach (object[] fila in (object[])datos)
+                        Console.WriteLine(string.Join(" | ", fila));
             }
-            Console.WriteLine(cliente.BuscarFechaServidor());
-            if (cliente.EjecutarSQL(new object[] { args[3] }, out datos, out error) != 0)
-                Console.WriteLine(error);
-            else
-                foreach (object[] fila in (object[])datos)
-                    Console.WriteLine(string.Join(" | ", fila));
-            cliente.Dispose();
         }
     }
 }
