@@ -7,20 +7,22 @@ using Xunit;
 
 namespace KNmRctrlBD.Tests
 {
-    public class KNmRctrlTests : IClassFixture<Servidor>, IDisposable
+    // Each test has its own server: Mono's listener loses a client that connects while the server
+    // is still closing the session of the client before.
+    public class KNmRctrlTests : IDisposable
     {
-        readonly Servidor servidor;
+        readonly Servidor servidor = new Servidor();
         readonly KNmRctrl cliente = new KNmRctrl();
 
-        public KNmRctrlTests(Servidor servidor)
+        public KNmRctrlTests()
         {
-            this.servidor = servidor;
             cliente.Set_Appserver("localhost:" + servidor.Puerto, "KNmRctrlWCF");
         }
 
         public void Dispose()
         {
             cliente.Dispose();
+            servidor.Dispose();
         }
 
         static void Entrar(KNmRctrl cliente)
@@ -227,25 +229,20 @@ namespace KNmRctrlBD.Tests
         [Fact]
         public void TrasReiniciarElServidorSeVuelveAConectar()
         {
-            using (var propio = new Servidor())
-            using (var reconectado = new KNmRctrl())
-            {
-                reconectado.Set_Appserver("localhost:" + propio.Puerto, "KNmRctrlWCF");
-                Entrar(reconectado);
-                propio.Reiniciar();
-                int cuantos;
-                object parametros = DBNull.Value, dueno = null;
-                reconectado.AS_GetRecords("programas", -1, out cuantos, 0, "", ref parametros, ref dueno);
-                Assert.Equal(2, cuantos);
+            Entrar(cliente);
+            servidor.Reiniciar();
+            int cuantos;
+            object parametros = DBNull.Value, dueno = null;
+            cliente.AS_GetRecords("programas", -1, out cuantos, 0, "", ref parametros, ref dueno);
+            Assert.Equal(2, cuantos);
 
-                propio.Reiniciar();
-                Assert.Equal(2, Sql(reconectado, "SELECT * FROM programas").Length);
+            servidor.Reiniciar();
+            Assert.Equal(2, Sql(cliente, "SELECT * FROM programas").Length);
 
-                // AS_GetProviderNames does not retry on a timeout.
-                propio.Reiniciar();
-                var falla = Assert.Throws<COMException>(() => reconectado.AS_GetProviderNames());
-                Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
-            }
+            // AS_GetProviderNames does not retry on a timeout.
+            servidor.Reiniciar();
+            var falla = Assert.Throws<COMException>(() => cliente.AS_GetProviderNames());
+            Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
         }
     }
 }
