@@ -63,8 +63,8 @@ namespace KNmRctrlBD
         #region Implementación de Midas.IAppServer
 
         /// <summary>
-        /// Apply client changes on the server. A dropped connection or timeout leads to one
-        /// reconnect and one repeat of the call.
+        /// Apply client changes on the server. A dropped connection leads to one reconnect and one
+        /// repeat of the call; a timeout leads to a reconnect only.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta,
         int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -101,13 +101,10 @@ namespace KNmRctrlBD
             }
             catch (TimeoutException timeoutEx)
             {
+                // The server may have applied the delta before the reply timed out, so the call is
+                // not repeated: the channel is rebuilt and the caller gets the inactivity message.
                 InicializaServer();
-                object Rpta = com.AS_ApplyUpdates(ProviderName, Delta,
-                MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (Rpta == null)
-                    return System.DBNull.Value;
-                return Rpta;
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -332,13 +329,16 @@ namespace KNmRctrlBD
         #endregion
 
         /// <summary>
-        /// Each call builds a new channel and replaces the current one. The values are stored for
-        /// later reconnects.
+        /// Each call builds a new channel and replaces the current one, which is aborted. The values
+        /// are stored for later reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             var channelFactory = new ServiceWrapper<IKNmRctrlWCF>(valueA, valueB);
             com = channelFactory.Channel;
@@ -602,12 +602,10 @@ namespace KNmRctrlBD
             }
             catch (TimeoutException timeoutEx)
             {
+                // The server may have run the statement before the reply timed out, so it is not
+                // run again: the channel is rebuilt and the caller gets the inactivity message.
                 InicializaServer();
-                object[] temp = (object[])pDataIN;
-                object[] DataOUT;
-                int Rpta = com.EjecutarSQL(temp, out DataOUT, out pStError);
-                pDataOUT = DataOUT;
-                return Rpta;
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

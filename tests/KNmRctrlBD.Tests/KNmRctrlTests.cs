@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -47,6 +48,18 @@ namespace KNmRctrlBD.Tests
             Sql(cliente, "INSERT INTO " + tabla + " VALUES (@p1, 'Ana'), (@p2, 'Luis'), ('', 'Nadie')", "E1", "E2");
         }
 
+        static string Delta(params object[][] filas)
+        {
+            var delta = new DataTable("Datos");
+            delta.Columns.Add("codigo");
+            delta.Columns.Add("nombre");
+            foreach (object[] fila in filas)
+                delta.Rows.Add(fila);
+            var texto = new StringWriter();
+            delta.WriteXml(texto, XmlWriteMode.WriteSchema);
+            return texto.ToString();
+        }
+
         static string[] Filas(object paquete)
         {
             var tabla = new DataTable();
@@ -77,16 +90,9 @@ namespace KNmRctrlBD.Tests
         {
             Entrar(cliente);
             Sql(cliente, "CREATE TABLE altas (codigo TEXT, nombre TEXT)");
-            var delta = new DataTable("Datos");
-            delta.Columns.Add("codigo");
-            delta.Columns.Add("nombre");
-            delta.Rows.Add("A1", "Ana");
-            delta.Rows.Add("A2", "Luis");
-            var texto = new StringWriter();
-            delta.WriteXml(texto, XmlWriteMode.WriteSchema);
             int errores;
             object dueno = "D";
-            Assert.Equal(DBNull.Value, cliente.AS_ApplyUpdates("altas", texto.ToString(), 0, out errores, ref dueno));
+            Assert.Equal(DBNull.Value, cliente.AS_ApplyUpdates("altas", Delta(new object[] { "A1", "Ana" }, new object[] { "A2", "Luis" }), 0, out errores, ref dueno));
             Assert.Equal(0, errores);
 
             int cuantos;
@@ -95,6 +101,32 @@ namespace KNmRctrlBD.Tests
             Assert.Equal(2, cuantos);
             Assert.Equal(new[] { "A1|Ana", "A2|Luis" }, Filas(paquete));
             Assert.Equal("D", dueno);
+        }
+
+        [Fact]
+        public void UnaEscrituraQueVenceElTiempoNoSeRepite()
+        {
+            Entrar(cliente);
+            // A trigger makes each insert into lentas outlast the client's one-minute timeout; the
+            // server still saves the row.
+            Sql(cliente, "CREATE TABLE vueltas (x)");
+            Sql(cliente, "INSERT INTO vueltas WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 2000) SELECT x FROM c");
+            string cuenta = "SELECT count(*) FROM (SELECT 1 FROM vueltas a, vueltas b, vueltas c LIMIT {0})";
+            var reloj = Stopwatch.StartNew();
+            Sql(cliente, string.Format(cuenta, 50000000));
+            long ochentaSegundos = 50000000L * 80000 / reloj.ElapsedMilliseconds;
+            Sql(cliente, "CREATE TABLE lentas (codigo TEXT, nombre TEXT)");
+            Sql(cliente, "CREATE TRIGGER lento AFTER INSERT ON lentas BEGIN " + string.Format(cuenta, ochentaSegundos) + "; END");
+
+            object datos;
+            string error;
+            var falla = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "INSERT INTO lentas VALUES ('S1', 'Ana')" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
+            int errores;
+            object dueno = null;
+            falla = Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("lentas", Delta(new object[] { "A1", "Luis" }), 0, out errores, ref dueno));
+            Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
+            Assert.Equal(new object[] { "S1|Ana", "A1|Luis" }, Sql(cliente, "SELECT * FROM lentas"));
         }
 
         [Fact]
@@ -236,7 +268,12 @@ namespace KNmRctrlBD.Tests
             cliente.AS_GetRecords("programas", -1, out cuantos, 0, "", ref parametros, ref dueno);
             Assert.Equal(2, cuantos);
 
+            // EjecutarSQL connects again on a timeout but does not run the statement again.
             servidor.Reiniciar();
+            object datos;
+            string error;
+            var vencida = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT * FROM programas" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", vencida.Message);
             Assert.Equal(2, Sql(cliente, "SELECT * FROM programas").Length);
 
             // AS_GetProviderNames does not retry on a timeout.
