@@ -87,7 +87,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 // An exception thrown by the repeated call is not caught by the sibling handlers
                 // and leaves this method unwrapped.
@@ -152,7 +152,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object Rpta = com.AS_GetRecords(ProviderName, Count,
@@ -162,7 +162,7 @@ namespace KNmRctrlBD
                 Params = "";
                 return Rpta;
             }
-            catch (TimeoutException timeoutEx)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object Rpta = com.AS_GetRecords(ProviderName, Count,
@@ -200,7 +200,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, DataTemp);
@@ -227,7 +227,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -252,7 +252,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -279,7 +279,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row,
@@ -589,7 +589,7 @@ namespace KNmRctrlBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException commEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 // The input is cast again here because the variable from the try block is out of
