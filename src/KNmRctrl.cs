@@ -340,8 +340,7 @@ namespace KNmRctrlBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            var channelFactory = new ServiceWrapper<IKNmRctrlWCF>(valueA, valueB);
-            com = channelFactory.Channel;
+            com = new ServiceWrapper<IKNmRctrlWCF>(valueA, valueB).Channel;
             ((ICommunicationObject)com).Faulted += OnChannelFaulted;
         }
 
@@ -380,9 +379,8 @@ namespace KNmRctrlBD
                 // this login fails. The input must be an object[], or the cast throws and is
                 // wrapped as a COMException.
                 g_data_in = p_data_in;
-                object[] temp = (object[])p_data_in;
                 object[] pDataOut;
-                int Rps = com.ProgramLogin(temp, out pDataOut, out p_txtError);
+                int Rps = com.ProgramLogin((object[])p_data_in, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
                 return Rps;
             }
@@ -501,9 +499,8 @@ namespace KNmRctrlBD
         {
             try
             {
-                object[] temp = (object[])pArrPrograma;
                 object[] pDataOut;
-                com.BuscarPathProgramaArreglo(temp, pStParams, pStTipUsua, pStCodUsua, out  pDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
                 pDataOUT = pDataOut;
             }
             catch (FaultException ex)
@@ -528,9 +525,7 @@ namespace KNmRctrlBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
-                int Rpta = com.GenerarRMT(temp);
-                return Rpta;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -554,8 +549,7 @@ namespace KNmRctrlBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
-                com.AsignaEmpresa(temp);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -579,9 +573,8 @@ namespace KNmRctrlBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
                 object[] DataOUT;
-                int Rpta = com.EjecutarSQL(temp, out DataOUT, out pStError);
+                int Rpta = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Rpta;
             }
@@ -592,11 +585,9 @@ namespace KNmRctrlBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                // The input is cast again here because the variable from the try block is out of
-                // scope. The call is repeated once with the same input.
-                object[] temp = (object[])pDataIN;
+                // The call is repeated once with the same input.
                 object[] DataOUT;
-                int Rpta = com.EjecutarSQL(temp, out DataOUT, out pStError);
+                int Rpta = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Rpta;
             }
